@@ -14,7 +14,6 @@ using Aspose.Email.Clients;
 using Aspose.Email.Storage.Pst;
 using Aspose.Email.Clients.Imap;
 using Aspose.Email.Clients.Exchange.WebService;
-using Aspose.Email.Clients.Exchange.WebService.Common;
 
 namespace All_Mail_Backup_V2
 {
