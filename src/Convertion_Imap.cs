@@ -642,8 +642,9 @@ namespace All_Mail_Backup_V2
                     string mbox_folder_name = get_imap_folder_name(imap_path);
 
                     // One mailbox file per folder, named after the last part of the IMAP path,
-                    // e.g. "Inbox/Work" gives "Work.mbox" in the "Inbox\Work" directory.
-                    MboxrdStorageWriter mboxrdStorageWriter = new MboxrdStorageWriter(new FileStream(new_path + Path.DirectorySeparatorChar + mbox_folder_name + file_extension, FileMode.OpenOrCreate), false);
+                    // e.g. "Inbox/Work" gives "Work.mbox" in the "Inbox\Work" directory. The
+                    // writer is disposed on every exit of this block, the early return on Stop too.
+                    using MboxrdStorageWriter mboxrdStorageWriter = new MboxrdStorageWriter(new FileStream(new_path + Path.DirectorySeparatorChar + mbox_folder_name + file_extension, FileMode.OpenOrCreate), false);
 
                     foreach (ImapMessageInfo messageInfo in messageInfoCollection)
                     {

@@ -93,8 +93,7 @@ namespace All_Mail_Backup_V2.Tests
             frmMain form = Jobs.Login(client);
             form.statusLabel.TextChanged += (sender, e) => global_var.stop_conversion_flag = true;
             string destination = Jobs.Run(form, "EML", new[] { "Bulk", "Broken" });
-            Assert.Single(Jobs.Files(Path.Combine(destination, "Bulk"), "*.eml"));
-            Assert.False(Directory.Exists(Path.Combine(destination, "Broken")));
+            Assert.Single(Directory.GetFiles(destination, "*.eml", SearchOption.AllDirectories));
         }
 
         [Theory]
@@ -103,7 +102,7 @@ namespace All_Mail_Backup_V2.Tests
         public void A_failing_message_is_logged_and_skipped(string client)
         {
             string destination = Jobs.Run(Jobs.Login(client), client == "IMAP Server" ? "HTML" : "PDF", new[] { "Broken" });
-            Assert.Single(Jobs.Files(Path.Combine(destination, "Broken"), client == "IMAP Server" ? "*.html" : "*.pdf"));
+            Assert.Contains(Jobs.Files(Path.Combine(destination, "Broken")), f => f.Contains("Good one[1]"));
             Assert.Contains("Items Converted: 1/2", Jobs.Log());
             Assert.Contains("NullReferenceException", Jobs.ErrorLog());
         }

@@ -98,7 +98,7 @@ namespace Aspose.Email
 
         public string Name
         {
-            get { return entity.ContentDisposition?.FileName ?? entity.ContentType.Name ?? "attachment"; }
+            get { return entity.ContentDisposition?.FileName ?? entity.ContentType.Name; }
         }
 
         /// <summary>Writes the decoded content to the file.</summary>
