@@ -326,7 +326,7 @@ namespace All_Mail_Backup_V2
                             {
                                 // The file name comes from the helper and includes message_num, so
                                 // each saved message gets its own number within the folder.
-                                using (FileStream fs_new_msg = new FileStream(helpers.get_email_file_path_using_message(message, message_num, file_extension, folder_path), FileMode.OpenOrCreate))
+                                using (FileStream fs_new_msg = new FileStream(helpers.get_email_file_path_using_message(message, message_num, file_extension, folder_path), FileMode.Create))
                                 {
                                     message.Save(fs_new_msg, SaveOptions.DefaultMsgUnicode);
                                 }
@@ -381,7 +381,7 @@ namespace All_Mail_Backup_V2
                             MailMessage message = global_var.login_ews_client.FetchMessage(message_uri);
                             if (helpers.get_message_should_be_added_flag_using_message(message))
                             {
-                                using (FileStream fs_new_eml = new FileStream(helpers.get_email_file_path_using_message(message, message_num, file_extension, folder_path), FileMode.OpenOrCreate))
+                                using (FileStream fs_new_eml = new FileStream(helpers.get_email_file_path_using_message(message, message_num, file_extension, folder_path), FileMode.Create))
                                 {
                                     message.Save(fs_new_eml, SaveOptions.DefaultEml);
                                 }
@@ -437,7 +437,7 @@ namespace All_Mail_Backup_V2
                             MailMessage message = global_var.login_ews_client.FetchMessage(message_uri);
                             if (helpers.get_message_should_be_added_flag_using_message(message))
                             {
-                                using (FileStream fs_new_emlx = new FileStream(helpers.get_email_file_path_using_message(message, message_num, file_extension, folder_path), FileMode.OpenOrCreate))
+                                using (FileStream fs_new_emlx = new FileStream(helpers.get_email_file_path_using_message(message, message_num, file_extension, folder_path), FileMode.Create))
                                 {
                                     EmlSaveOptions emlx_options = new EmlSaveOptions(MailMessageSaveType.EmlxFormat);
                                     message.Save(fs_new_emlx, emlx_options);
@@ -520,7 +520,7 @@ namespace All_Mail_Backup_V2
                                         num++;
                                     }
                                 }
-                                using (FileStream fs_new_html = new FileStream(message_file_path, FileMode.OpenOrCreate))
+                                using (FileStream fs_new_html = new FileStream(message_file_path, FileMode.Create))
                                 {
                                     HtmlSaveOptions html_options = SaveOptions.DefaultHtml;
                                     html_options.HtmlFormatOptions = HtmlFormatOptions.WriteHeader | HtmlFormatOptions.WriteCompleteEmailAddress;
@@ -595,7 +595,7 @@ namespace All_Mail_Backup_V2
                                         num++;
                                     }
                                 }
-                                using (FileStream fs_new_html = new FileStream(message_file_path, FileMode.OpenOrCreate))
+                                using (FileStream fs_new_html = new FileStream(message_file_path, FileMode.Create))
                                 {
                                     message.Save(fs_new_html, SaveOptions.DefaultMhtml);
                                 }
@@ -640,7 +640,7 @@ namespace All_Mail_Backup_V2
                 ExchangeMessageInfoCollection messageCollection = global_var.login_ews_client.ListMessages(folder_uri, total_message_count);
                 // The using block disposes the writer on every exit, including the early return
                 // when a stop is requested.
-                using (MboxrdStorageWriter storage_writer = new MboxrdStorageWriter(new FileStream(folder_path + "\\" + login_folder_info.DisplayName + file_extension, FileMode.OpenOrCreate), false))
+                using (MboxrdStorageWriter storage_writer = new MboxrdStorageWriter(new FileStream(folder_path + "\\" + login_folder_info.DisplayName + file_extension, FileMode.Create), false))
                 {
                     foreach (ExchangeMessageInfo message_info in messageCollection)
                     {
@@ -806,10 +806,8 @@ namespace All_Mail_Backup_V2
                                         int num = 1;
                                         foreach (Attachment attachment in message.Attachments)
                                         {
-                                            // Unlike the HTML export, a null name is not replaced
-                                            // here. A nameless attachment throws and goes to the
-                                            // error log.
-                                            string attachmentFileName = attachment.Name;
+                                            // As in the HTML export, a null name becomes empty.
+                                            string attachmentFileName = attachment.Name ?? string.Empty;
                                             foreach (char c in invalidFileCharacters)
                                             {
                                                 attachmentFileName = attachmentFileName.Replace(c, '_');
@@ -927,7 +925,7 @@ namespace All_Mail_Backup_V2
                                         int num = 1;
                                         foreach (Attachment attachment in message.Attachments)
                                         {
-                                            string attachmentFileName = attachment.Name;
+                                            string attachmentFileName = attachment.Name ?? string.Empty;
                                             foreach (char c in invalidFileCharacters)
                                             {
                                                 attachmentFileName = attachmentFileName.Replace(c, '_');

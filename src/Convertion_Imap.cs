@@ -156,7 +156,7 @@ namespace All_Mail_Backup_V2
                             {
                                 // The file number keeps names unique when two messages would
                                 // otherwise map to the same name.
-                                using (FileStream fs = new FileStream(helpers.get_email_file_path_using_message(msg, message_num_converted, file_extension, new_path), FileMode.OpenOrCreate))
+                                using (FileStream fs = new FileStream(helpers.get_email_file_path_using_message(msg, message_num_converted, file_extension, new_path), FileMode.Create))
                                 {
                                     msg.Save(fs, Aspose.Email.SaveOptions.DefaultMsgUnicode);
                                 }
@@ -256,7 +256,7 @@ namespace All_Mail_Backup_V2
 
                             if (helpers.get_message_should_be_added_flag_using_message(msg))
                             {
-                                using (FileStream fs = new FileStream(helpers.get_email_file_path_using_message(msg, message_num_converted, file_extension, new_path), FileMode.OpenOrCreate))
+                                using (FileStream fs = new FileStream(helpers.get_email_file_path_using_message(msg, message_num_converted, file_extension, new_path), FileMode.Create))
                                 {
                                     msg.Save(fs, Aspose.Email.SaveOptions.DefaultEml);
                                 }
@@ -346,7 +346,7 @@ namespace All_Mail_Backup_V2
 
                             if (helpers.get_message_should_be_added_flag_using_message(msg))
                             {
-                                using (FileStream fs = new FileStream(helpers.get_email_file_path_using_message(msg, message_num_converted, file_extension, new_path), FileMode.OpenOrCreate))
+                                using (FileStream fs = new FileStream(helpers.get_email_file_path_using_message(msg, message_num_converted, file_extension, new_path), FileMode.Create))
                                 {
                                     Aspose.Email.EmlSaveOptions emlxSaveOption = new Aspose.Email.EmlSaveOptions(Aspose.Email.MailMessageSaveType.EmlxFormat);
                                     msg.Save(fs, emlxSaveOption);
@@ -447,7 +447,7 @@ namespace All_Mail_Backup_V2
                                     int loc = 0;
                                     foreach (Aspose.Email.Attachment attachment in msg.Attachments)
                                     {
-                                        string attachment_name = attachment.Name;
+                                        string attachment_name = attachment.Name ?? string.Empty;
                                         // Characters not allowed in file names are replaced with
                                         // "_".
                                         foreach (char c in Path.GetInvalidFileNameChars())
@@ -463,7 +463,7 @@ namespace All_Mail_Backup_V2
                                     }
                                 }
 
-                                using (FileStream fs = new FileStream(msg_file_path, FileMode.OpenOrCreate))
+                                using (FileStream fs = new FileStream(msg_file_path, FileMode.Create))
                                 {
                                     Aspose.Email.HtmlSaveOptions htmlSaveOptions = Aspose.Email.SaveOptions.DefaultHtml;
                                     htmlSaveOptions.HtmlFormatOptions = Aspose.Email.HtmlFormatOptions.WriteHeader | Aspose.Email.HtmlFormatOptions.WriteCompleteEmailAddress;
@@ -565,7 +565,7 @@ namespace All_Mail_Backup_V2
                                     int loc = 0;
                                     foreach (Aspose.Email.Attachment attachment in msg.Attachments)
                                     {
-                                        string attachment_name = attachment.Name;
+                                        string attachment_name = attachment.Name ?? string.Empty;
                                         foreach (char c in Path.GetInvalidFileNameChars())
                                         {
                                             attachment_name = attachment_name.Replace(c, '_');
@@ -576,7 +576,7 @@ namespace All_Mail_Backup_V2
                                     }
                                 }
 
-                                using (FileStream fs = new FileStream(msg_file_path, FileMode.OpenOrCreate))
+                                using (FileStream fs = new FileStream(msg_file_path, FileMode.Create))
                                 {
                                     msg.Save(fs, Aspose.Email.SaveOptions.DefaultMhtml);
                                 }
@@ -644,7 +644,7 @@ namespace All_Mail_Backup_V2
                     // One mailbox file per folder, named after the last part of the IMAP path,
                     // e.g. "Inbox/Work" gives "Work.mbox" in the "Inbox\Work" directory. The
                     // writer is disposed on every exit of this block, the early return on Stop too.
-                    using MboxrdStorageWriter mboxrdStorageWriter = new MboxrdStorageWriter(new FileStream(new_path + Path.DirectorySeparatorChar + mbox_folder_name + file_extension, FileMode.OpenOrCreate), false);
+                    using MboxrdStorageWriter mboxrdStorageWriter = new MboxrdStorageWriter(new FileStream(new_path + Path.DirectorySeparatorChar + mbox_folder_name + file_extension, FileMode.Create), false);
 
                     foreach (ImapMessageInfo messageInfo in messageInfoCollection)
                     {
@@ -1027,7 +1027,7 @@ namespace All_Mail_Backup_V2
                                         int loc = 1;
                                         foreach (Aspose.Email.Attachment attachment in msg.Attachments)
                                         {
-                                            string attachment_name = attachment.Name;
+                                            string attachment_name = attachment.Name ?? string.Empty;
                                             foreach (char c in invalidChars)
                                             {
                                                 attachment_name = attachment_name.Replace(c, '_');
@@ -1168,7 +1168,7 @@ namespace All_Mail_Backup_V2
                                         int loc = 1;
                                         foreach (Aspose.Email.Attachment attachment in msg.Attachments)
                                         {
-                                            string attachment_name = attachment.Name;
+                                            string attachment_name = attachment.Name ?? string.Empty;
                                             foreach (char c in invalidChars)
                                             {
                                                 attachment_name = attachment_name.Replace(c, '_');

@@ -79,9 +79,9 @@ namespace All_Mail_Backup_V2
                     }
                     else
                     {
-                        global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.DOC_to_PDF);
+                        int result = global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.DOC_to_PDF);
                         global_var.use_office_obj.CloseWord();
-                        file_delete(file_loc);
+                        if (result == 0) file_delete(file_loc); else move_attachment_to_not_convert_folder(not_converted_attachments_path, file_loc, file_name);
                     }
                 }
                 else if (ext == ".xls")
@@ -93,9 +93,9 @@ namespace All_Mail_Backup_V2
                     }
                     else
                     {
-                        global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.XLS_to_PDF);
+                        int result = global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.XLS_to_PDF);
                         global_var.use_office_obj.CloseExcel();
-                        file_delete(file_loc);
+                        if (result == 0) file_delete(file_loc); else move_attachment_to_not_convert_folder(not_converted_attachments_path, file_loc, file_name);
                     }
                 }
                 else if (ext == ".xlsx")
@@ -107,9 +107,9 @@ namespace All_Mail_Backup_V2
                     }
                     else
                     {
-                        global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.XLSX_to_PDF);
+                        int result = global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.XLSX_to_PDF);
                         global_var.use_office_obj.CloseExcel();
-                        file_delete(file_loc);
+                        if (result == 0) file_delete(file_loc); else move_attachment_to_not_convert_folder(not_converted_attachments_path, file_loc, file_name);
                     }
                 }
                 else if (ext == ".docx")
@@ -121,9 +121,9 @@ namespace All_Mail_Backup_V2
                     }
                     else
                     {
-                        global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.DOCX_to_PDF);
+                        int result = global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.DOCX_to_PDF);
                         global_var.use_office_obj.CloseWord();
-                        file_delete(file_loc);
+                        if (result == 0) file_delete(file_loc); else move_attachment_to_not_convert_folder(not_converted_attachments_path, file_loc, file_name);
                     }
                 }
                 else if (ext == ".rtf")
@@ -135,9 +135,9 @@ namespace All_Mail_Backup_V2
                     }
                     else
                     {
-                        global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.RTF_to_PDF);
+                        int result = global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.RTF_to_PDF);
                         global_var.use_office_obj.CloseWord();
-                        file_delete(file_loc);
+                        if (result == 0) file_delete(file_loc); else move_attachment_to_not_convert_folder(not_converted_attachments_path, file_loc, file_name);
                     }
                 }
                 else if (ext == ".ppt")
@@ -149,15 +149,15 @@ namespace All_Mail_Backup_V2
                     }
                     else
                     {
-                        global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.PPT_to_PDF);
+                        int result = global_var.use_office_obj.ConvertFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"), SautinSoft.UseOffice.eDirection.PPT_to_PDF);
                         global_var.use_office_obj.ClosePowerPoint();
-                        file_delete(file_loc);
+                        if (result == 0) file_delete(file_loc); else move_attachment_to_not_convert_folder(not_converted_attachments_path, file_loc, file_name);
                     }
                 }
                 else if (image_extensions.Contains(ext))
                 {
-                    global_var.pdf_vision_obj.ConvertImageFileToPDFFile(file_loc, Path.ChangeExtension(file_loc, ".pdf"));
-                    file_delete(file_loc);
+                    if (global_var.pdf_vision_obj.ConvertImageFileToPDFFile(file_loc, Path.ChangeExtension(file_loc, ".pdf")) == 0) file_delete(file_loc);
+                    else move_attachment_to_not_convert_folder(not_converted_attachments_path, file_loc, file_name);
                 }
                 else if (ext != ".pdf")
                 {
@@ -321,7 +321,8 @@ namespace All_Mail_Backup_V2
         /// <summary>
         /// Shortens only the subject so that folder + pad + name fits in 259 characters. delta is
         /// the overflow. For example a folder of 200, pad of 9 and subject of 60 under "Subject"
-        /// gives delta 10, keeping 50 characters. An unrecognised option returns "".
+        /// gives delta 10, keeping 50 characters. When delta exceeds the subject, the whole subject
+        /// is dropped. An unrecognised option returns "".
         /// </summary>
         public static string get_email_file_name(string msg_from, string msg_subject, DateTime msg_date, string file_naming_option, int folder_name_len, int pad_len)
         {
@@ -338,7 +339,7 @@ namespace All_Mail_Backup_V2
                 delta = folder_name_len + pad_len + msg_subject_len - folder_name_file_name_size;
                 if (delta > 0)
                 {
-                    file_name = msg_subject.Substring(0, msg_subject_len - delta);
+                    file_name = msg_subject.Substring(0, Math.Max(0, msg_subject_len - delta));
                 }
                 else
                 {
@@ -355,7 +356,7 @@ namespace All_Mail_Backup_V2
 
                 if (delta > 0)
                 {
-                    file_name = msg_subject.Substring(0, msg_subject_len - delta) + "_" + dd_mm_yyyy;
+                    file_name = msg_subject.Substring(0, Math.Max(0, msg_subject_len - delta)) + "_" + dd_mm_yyyy;
                 }
                 else
                 {
@@ -370,7 +371,7 @@ namespace All_Mail_Backup_V2
 
                 if (delta > 0)
                 {
-                    file_name = msg_from + "_" + msg_subject.Substring(0, msg_subject_len - delta) + "_" + yyyy_mm_dd;
+                    file_name = msg_from + "_" + msg_subject.Substring(0, Math.Max(0, msg_subject_len - delta)) + "_" + yyyy_mm_dd;
                 }
                 else
                 {
@@ -385,7 +386,7 @@ namespace All_Mail_Backup_V2
 
                 if (delta > 0)
                 {
-                    file_name = dd_mm_yyyy + "_" + msg_from + "_" + msg_subject.Substring(0, msg_subject_len - delta);
+                    file_name = dd_mm_yyyy + "_" + msg_from + "_" + msg_subject.Substring(0, Math.Max(0, msg_subject_len - delta));
                 }
                 else
                 {
@@ -400,7 +401,7 @@ namespace All_Mail_Backup_V2
 
                 if (delta > 0)
                 {
-                    file_name = yyyy_mm_dd + "_" + msg_from + "_" + msg_subject.Substring(0, msg_subject_len - delta);
+                    file_name = yyyy_mm_dd + "_" + msg_from + "_" + msg_subject.Substring(0, Math.Max(0, msg_subject_len - delta));
                 }
                 else
                 {
@@ -415,7 +416,7 @@ namespace All_Mail_Backup_V2
 
                 if (delta > 0)
                 {
-                    file_name = mm_dd_yyyy + "_" + msg_from + "_" + msg_subject.Substring(0, msg_subject_len - delta);
+                    file_name = mm_dd_yyyy + "_" + msg_from + "_" + msg_subject.Substring(0, Math.Max(0, msg_subject_len - delta));
                 }
                 else
                 {
@@ -430,7 +431,7 @@ namespace All_Mail_Backup_V2
 
                 if (delta > 0)
                 {
-                    file_name = yyyy_mm_dd + "_" + msg_subject.Substring(0, msg_subject_len - delta);
+                    file_name = yyyy_mm_dd + "_" + msg_subject.Substring(0, Math.Max(0, msg_subject_len - delta));
                 }
                 else
                 {

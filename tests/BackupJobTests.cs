@@ -125,6 +125,27 @@ namespace All_Mail_Backup_V2.Tests
         }
 
         [Theory]
+        [InlineData("MSG", "Lunch plans[2].msg")]
+        [InlineData("EML", "Lunch plans[2].eml")]
+        [InlineData("EMLX", "Lunch plans[2].emlx")]
+        [InlineData("HTML", "Lunch plans[2].html")]
+        [InlineData("MHTML", "Lunch plans[2].mhtml")]
+        [InlineData("MBOX", "{0}.mbox")]
+        public void Running_again_leaves_nothing_of_a_longer_earlier_file(string option, string file_name)
+        {
+            foreach (string client in new[] { "IMAP Server", "Exchange Server" })
+            {
+                string inbox = Inbox(client);
+                string destination = Path.Combine(Path.GetTempPath(), "amb-tests-out", System.Guid.NewGuid().ToString("N"));
+                string file = Path.Combine(destination, inbox, string.Format(file_name, inbox));
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, new string('#', 1 << 20));
+                Jobs.Run(Jobs.Login(client), option, new[] { inbox }, "txtDestination", destination);
+                Assert.DoesNotContain("####", File.ReadAllText(file));
+            }
+        }
+
+        [Theory]
         [InlineData("IMAP Server")]
         [InlineData("Exchange Server")]
         public void Imap(string client)

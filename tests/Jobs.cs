@@ -169,16 +169,16 @@ namespace All_Mail_Backup_V2.Tests
         }
 
         /// <summary>The mail both sources hold: INBOX (three messages, the first with an .rtf,
-        /// a .png, a .pdf and a .zip, the second unread), INBOX/Projects (one unread), Bulk
-        /// (22 messages), Broken (a message whose attachment has no name, then a good one).</summary>
+        /// a .png, a .pdf and a .zip, the second unread), INBOX/Projects (one unread, with a damaged
+        /// .docx and .jpg), Bulk (22 messages), Broken (a message whose attachment's name is too
+        /// long for a file, then a good one).</summary>
         public static MimeMessage[][] Mail()
         {
             byte[] rtf = System.Text.Encoding.ASCII.GetBytes(@"{\rtf1\ansi Attached notes text\par}");
             byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC");
             byte[] zip = new byte[22];
             zip[0] = 0x50; zip[1] = 0x4b; zip[2] = 5; zip[3] = 6;
-            MimeMessage broken = Message("gina@example.com", "bob@example.com", "Broken one", "2026-03-14 12:00 +0000", "Nameless attachment.");
-            broken.Body = new Multipart("mixed") { broken.Body, new MimePart("application", "octet-stream") { Content = new MimeContent(new MemoryStream(zip)), ContentDisposition = new ContentDisposition(ContentDisposition.Attachment) } };
+            MimeMessage broken = Message("gina@example.com", "bob@example.com", "Broken one", "2026-03-14 12:00 +0000", "Attachment name too long for a file.", (new string('n', 300) + ".zip", zip));
             return new[]
             {
                 new[]
@@ -187,7 +187,7 @@ namespace All_Mail_Backup_V2.Tests
                     Message("carol@example.com", "Dave@Example.com", "Lunch plans", "2026-03-11 12:00 +0000", "Meet at noon.\nFrom the cafe downstairs."),
                     Message("alice@example.com", "erin@example.com", "Re: quarterly report", "2026-03-12 12:00 +0000", "Thanks."),
                 },
-                new[] { Message("frank@example.com", "bob@example.com", "Project kickoff", "2026-03-13 12:00 +0000", "Kickoff on Monday.") },
+                new[] { Message("frank@example.com", "bob@example.com", "Project kickoff", "2026-03-13 12:00 +0000", "Kickoff on Monday.", ("plan.docx", new byte[] { 0x50, 0x4b, 3, 4, 20 }), ("photo.jpg", new byte[] { 0xff, 0xd8, 0xff, 0xe0 })) },
                 Enumerable.Range(1, 22).Select(i => Message("bulk@example.com", "bob@example.com", "Bulk " + i, "2026-03-01 12:00 +0000", "Bulk body " + i)).ToArray(),
                 new[] { broken, Message("gina@example.com", "bob@example.com", "Good one", "2026-03-14 12:00 +0000", "Fine.") },
             };

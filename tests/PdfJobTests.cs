@@ -75,5 +75,17 @@ namespace All_Mail_Backup_V2.Tests
             }
             Assert.Equal("", Jobs.ErrorLog());
         }
+
+        [Theory]
+        [InlineData("IMAP Server")]
+        [InlineData("Exchange Server")]
+        public void Attachments_that_fail_to_convert_are_kept_aside(string client)
+        {
+            string projects = Path.Combine(client == "IMAP Server" ? "INBOX" : "Inbox", "Projects");
+            string destination = Jobs.Run(Jobs.Login(client), "PDF", new[] { projects }, "cmbPdfOption", 0, "cmbAttachmentsOption", 2);
+            string folder = Path.Combine(destination, projects);
+            Assert.Equal(new[] { "[1][1]plan.docx", "[1][2]photo.jpg" }, Jobs.Files(Path.Combine(folder, "Not_Converted_Attachments")).Select(Path.GetFileName));
+            Assert.Empty(Jobs.Files(Path.Combine(folder, "Attachments")));
+        }
     }
 }

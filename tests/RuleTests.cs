@@ -53,6 +53,7 @@ namespace All_Mail_Backup_V2.Tests
             string subject = new string('s', 60);
             Assert.Equal(50, helpers.get_email_file_name("a@b.c", subject, DateTime.Now, "Subject", 200, 9).Length);
             Assert.Equal("a@b.c_" + new string('s', 33) + "_2026-03-09", helpers.get_email_file_name("a@b.c", subject, new DateTime(2026, 3, 9), "From + Subject +Date(YYYY-MM-DD)", 200, 9));
+            Assert.Equal("a@b.c__2026-03-09", helpers.get_email_file_name("a@b.c", "Hello", new DateTime(2026, 3, 9), "From + Subject +Date(YYYY-MM-DD)", 300, 9));
         }
 
         [Fact]
@@ -104,7 +105,7 @@ namespace All_Mail_Backup_V2.Tests
             string destination = Jobs.Run(Jobs.Login(client), client == "IMAP Server" ? "HTML" : "PDF", new[] { "Broken" });
             Assert.Contains(Jobs.Files(Path.Combine(destination, "Broken")), f => f.Contains("Good one[1]"));
             Assert.Contains("Items Converted: 1/2", Jobs.Log());
-            Assert.Contains("NullReferenceException", Jobs.ErrorLog());
+            Assert.Contains("PathTooLongException", Jobs.ErrorLog());
         }
 
         [Fact]

@@ -53,15 +53,11 @@ namespace Aspose.Email
             get { return Mime.Attachments.Select(a => new Attachment(a)).ToList(); }
         }
 
-        /// <summary>Writes the message in the form the options name, replacing what the stream
-        /// holds from its position on.</summary>
+        /// <summary>Writes the message in the form the options name, from the stream's
+        /// position on.</summary>
         public void Save(Stream stream, SaveOptions options)
         {
             options.Write(this, stream);
-            if (stream.CanSeek)
-            {
-                stream.SetLength(stream.Position);
-            }
             stream.Flush();
         }
 

@@ -18,11 +18,6 @@ namespace Aspose.Email.Storage.Mbox
         {
             this.stream = stream;
             leave_open = leaveOpen;
-            // Callers open existing files too, so the old content past this point is dropped.
-            if (stream.CanSeek)
-            {
-                stream.SetLength(stream.Position);
-            }
         }
 
         public void WriteMessage(MailMessage message)

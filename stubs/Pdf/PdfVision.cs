@@ -1,4 +1,5 @@
 // Replaces SautinSoft's PdfVision; iTextSharp.LGPLv2.Core does the work, with System.Drawing (libgdiplus under Mono) reading the images iText cannot.
+using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.IO;
@@ -50,11 +51,20 @@ namespace SautinSoft
 
         /// <summary>
         /// Puts the image on an A4 page (landscape when the image is wider than tall), scaled down
-        /// to fit inside the margins and centred; returns 0. Failures throw.
+        /// to fit inside the margins and centred; returns 0. Returns 1, and writes nothing, when the
+        /// file cannot be read as an image.
         /// </summary>
         public int ConvertImageFileToPDFFile(string inpFile, string outFile)
         {
-            Image image = LoadImage(File.ReadAllBytes(inpFile));
+            Image image;
+            try
+            {
+                image = LoadImage(File.ReadAllBytes(inpFile));
+            }
+            catch (Exception)
+            {
+                return 1;
+            }
             Rectangle pageSize = image.Width > image.Height ? PageSize.A4.Rotate() : PageSize.A4;
             const float margin = 36;
             float width = pageSize.Width - 2 * margin;

@@ -36,8 +36,8 @@ namespace SautinSoft
 
         /// <summary>
         /// Converts source to the PDF file target and returns 0. soffice picks the import filter from
-        /// the file itself, so direction only names the kind of file. Throws with soffice's message
-        /// when no PDF comes out.
+        /// the file itself, so direction only names the kind of file. Returns 1, and leaves target
+        /// as it was, when no PDF comes out.
         /// </summary>
         public int ConvertFile(string sourcePath, string destPath, eDirection direction)
         {
@@ -55,11 +55,11 @@ namespace SautinSoft
                     "-env:UserInstallation=" + new Uri(ProfileDirectory).AbsoluteUri,
                     "--headless", "--convert-to", "pdf", "--outdir", outDirectory, source,
                 };
-                int exitCode = ExternalProgram.Run(Soffice, arguments, out string output);
+                ExternalProgram.Run(Soffice, arguments, out _);
                 string result = Path.Combine(outDirectory, Path.GetFileNameWithoutExtension(source) + ".pdf");
                 if (!File.Exists(result))
                 {
-                    throw new InvalidOperationException(string.Format("soffice could not convert {0} to PDF (exit code {1}): {2}", sourcePath, exitCode, output.Trim()));
+                    return 1;
                 }
                 File.Delete(target);
                 File.Move(result, target);
