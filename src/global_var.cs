@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using NReco.PdfGenerator;
 using Aspose.Email.Clients.Imap;
 using Aspose.Email.Storage.Pst;
-using NReco.PdfGenerator;
 using System.Windows.Forms;
 using System.Runtime.ExceptionServices;
 using SautinSoft;
 using Aspose.Email;
 using Aspose.Email.Clients;
-using Aspose.Email.Storage.Pst;
-using Aspose.Email.Clients.Imap;
 using Aspose.Email.Clients.Exchange.WebService;
 
 namespace All_Mail_Backup_V2

@@ -5,14 +5,11 @@ using NReco.PdfGenerator;
 using System.IO;
 using Aspose.Email.Clients.Imap;
 using Aspose.Email.Storage.Pst;
-using NReco.PdfGenerator;
 using System.Windows.Forms;
 using System.Runtime.ExceptionServices;
 using SautinSoft;
 using Aspose.Email;
 using Aspose.Email.Clients;
-using Aspose.Email.Storage.Pst;
-using Aspose.Email.Clients.Imap;
 using Aspose.Email.Clients.Exchange.WebService;
 
 namespace All_Mail_Backup_V2
