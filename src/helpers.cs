@@ -33,7 +33,7 @@ namespace All_Mail_Backup_V2
                     }
                     break;
                 }
-                catch (IOException e)
+                catch (IOException)
                 {
                     System.Threading.Thread.Sleep(1000);
                     continue;
@@ -231,14 +231,12 @@ namespace All_Mail_Backup_V2
         /// </summary>
         public static bool get_message_should_be_added_flag(string msg_from_id, string msg_subject, DateTime msg_date, List<string> msg_to_ids)
         {
-            bool should_be_added = true;
             if(global_var.date_selective_backup_filter)
             {
                 // Both bounds are inclusive.
                 if(msg_date < global_var.from_date_value || msg_date > global_var.to_date_value)
                 {
-                    should_be_added = false;
-                    return should_be_added;
+                    return false;
                 }
             }
 
@@ -246,8 +244,7 @@ namespace All_Mail_Backup_V2
             {
                 if (msg_from_id != global_var.from_value)
                 {
-                    should_be_added = false;
-                    return should_be_added;
+                    return false;
                 }
             }
 
@@ -266,8 +263,7 @@ namespace All_Mail_Backup_V2
                 }
                 if (!is_present_to_id)
                 {
-                    should_be_added = false;
-                    return should_be_added;
+                    return false;
                 }
             }
 
@@ -275,11 +271,10 @@ namespace All_Mail_Backup_V2
             {
                 if (!msg_subject.Contains(global_var.subject_value))
                 {
-                    should_be_added = false;
-                    return should_be_added;
+                    return false;
                 }
             }
-            return should_be_added;
+            return true;
         }
 
         /// <summary>
@@ -327,7 +322,7 @@ namespace All_Mail_Backup_V2
 
             int msg_subject_len = msg_subject.Length;
             // Every date format used here is 10 characters long.
-            int dd_mm_yy_tm_len = 10;
+            int date_len = 10;
             int delta;
             int folder_name_file_name_size = global_var.ews_folder_length + 10;
 
@@ -347,9 +342,8 @@ namespace All_Mail_Backup_V2
             {
                 // The + 1 accounts for the "_" before the date; the variants with From add 2 for
                 // two underscores.
-                delta = folder_name_len + pad_len + msg_subject_len + dd_mm_yy_tm_len + 1 - folder_name_file_name_size;
-                string dd_mm_yyyy = "";
-                dd_mm_yyyy = msg_date.ToString("dd-MM-yyyy");
+                delta = folder_name_len + pad_len + msg_subject_len + date_len + 1 - folder_name_file_name_size;
+                string dd_mm_yyyy = msg_date.ToString("dd-MM-yyyy");
 
                 if (delta > 0)
                 {
@@ -362,9 +356,8 @@ namespace All_Mail_Backup_V2
             }
             else if (file_naming_option == "From + Subject +Date(YYYY-MM-DD)")
             {
-                delta = folder_name_len + pad_len + msg_from.Length + msg_subject_len + dd_mm_yy_tm_len + 2 - folder_name_file_name_size;
-                string yyyy_mm_dd = "";
-                yyyy_mm_dd = msg_date.ToString("yyyy-MM-dd");
+                delta = folder_name_len + pad_len + msg_from.Length + msg_subject_len + date_len + 2 - folder_name_file_name_size;
+                string yyyy_mm_dd = msg_date.ToString("yyyy-MM-dd");
 
                 if (delta > 0)
                 {
@@ -377,9 +370,8 @@ namespace All_Mail_Backup_V2
             }
             else if (file_naming_option == "Date(DD-MM-YYYY) + From + Subject")
             {
-                delta = folder_name_len + pad_len + msg_from.Length + msg_subject_len + dd_mm_yy_tm_len + 2 - folder_name_file_name_size;
-                string dd_mm_yyyy = "";
-                dd_mm_yyyy = msg_date.ToString("dd-MM-yyyy");
+                delta = folder_name_len + pad_len + msg_from.Length + msg_subject_len + date_len + 2 - folder_name_file_name_size;
+                string dd_mm_yyyy = msg_date.ToString("dd-MM-yyyy");
 
                 if (delta > 0)
                 {
@@ -392,9 +384,8 @@ namespace All_Mail_Backup_V2
             }
             else if (file_naming_option == "Date(YYYY-MM-DD) + From + Subject")
             {
-                delta = folder_name_len + pad_len + msg_from.Length + msg_subject_len + dd_mm_yy_tm_len + 2 - folder_name_file_name_size;
-                string yyyy_mm_dd = "";
-                yyyy_mm_dd = msg_date.ToString("yyyy-MM-dd");
+                delta = folder_name_len + pad_len + msg_from.Length + msg_subject_len + date_len + 2 - folder_name_file_name_size;
+                string yyyy_mm_dd = msg_date.ToString("yyyy-MM-dd");
 
                 if (delta > 0)
                 {
@@ -407,9 +398,8 @@ namespace All_Mail_Backup_V2
             }
             else if (file_naming_option == "Date(MM-DD-YYYY) + From + Subject")
             {
-                delta = folder_name_len + pad_len + msg_from.Length + msg_subject_len + dd_mm_yy_tm_len + 2 - folder_name_file_name_size;
-                string mm_dd_yyyy = "";
-                mm_dd_yyyy = msg_date.ToString("MM-dd-yyyy");
+                delta = folder_name_len + pad_len + msg_from.Length + msg_subject_len + date_len + 2 - folder_name_file_name_size;
+                string mm_dd_yyyy = msg_date.ToString("MM-dd-yyyy");
 
                 if (delta > 0)
                 {
@@ -422,9 +412,8 @@ namespace All_Mail_Backup_V2
             }
             else if (file_naming_option == "Date(YYYY-MM-DD) + Subject")
             {
-                delta = folder_name_len + pad_len + msg_subject_len + dd_mm_yy_tm_len + 1 - folder_name_file_name_size;
-                string yyyy_mm_dd = "";
-                yyyy_mm_dd = msg_date.ToString("yyyy-MM-dd");
+                delta = folder_name_len + pad_len + msg_subject_len + date_len + 1 - folder_name_file_name_size;
+                string yyyy_mm_dd = msg_date.ToString("yyyy-MM-dd");
 
                 if (delta > 0)
                 {
