@@ -20,21 +20,21 @@ namespace All_Mail_Backup_V2
         /// </summary>
         private static string get_imap_folder_name(string imap_path)
         {
-            string msg_file_name;
+            string folder_name;
 
             if (global_var.login_imap_delim != null)
             {
                 string[] arr = imap_path.Split(global_var.login_imap_delim[0]);
                 int len = arr.Count();
 
-                msg_file_name = arr[len - 1];
+                folder_name = arr[len - 1];
             }
             else
             {
-                msg_file_name = imap_path;
+                folder_name = imap_path;
             }
 
-            return msg_file_name;
+            return folder_name;
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace All_Mail_Backup_V2
         {
             if (treeNode.Checked)
             {
-                int boolean_var = 1;
+                bool has_folder = true;
 
                 string imap_path = treeNode.Name;
                 string directory_path = get_directory_path(imap_path, Path.DirectorySeparatorChar);
@@ -97,16 +97,16 @@ namespace All_Mail_Backup_V2
                 // itself; it is skipped but its children are still visited.
                 if (directory_path == "")
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
                 ImapFolderInfo folder_info = global_var.login_imap_client.GetFolderInfo(imap_path);
                 if (folder_info == null)
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
-                if (boolean_var == 1)
+                if (has_folder)
                 {
                     string new_path = global_var.destination_path + Path.DirectorySeparatorChar + directory_path;
                     Directory.CreateDirectory(new_path);
@@ -147,7 +147,7 @@ namespace All_Mail_Backup_V2
                             MailMessage msg = global_var.login_imap_client.FetchMessage(msg_id);
                             // Fetching the message marks it read on the server, so a message that
                             // was unread before the backup is set back to unread.
-                            if (!is_read) // Bug Fix: Message Read State Change
+                            if (!is_read)
                             {
                                 global_var.login_imap_client.RemoveMessageFlags(messageInfo.UniqueId, ImapMessageFlags.IsRead);
                             }
@@ -201,22 +201,22 @@ namespace All_Mail_Backup_V2
         {
             if (treeNode.Checked)
             {
-                int boolean_var = 1;
+                bool has_folder = true;
 
                 string imap_path = treeNode.Name;
                 string directory_path = get_directory_path(imap_path, Path.DirectorySeparatorChar);
                 if (directory_path == "")
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
                 ImapFolderInfo folder_info = global_var.login_imap_client.GetFolderInfo(imap_path);
                 if (folder_info == null)
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
-                if (boolean_var == 1)
+                if (has_folder)
                 {
                     string new_path = global_var.destination_path + Path.DirectorySeparatorChar + directory_path;
                     Directory.CreateDirectory(new_path);
@@ -249,7 +249,7 @@ namespace All_Mail_Backup_V2
                             MailMessage msg = global_var.login_imap_client.FetchMessage(msg_id);
                             // Fetching the message marks it read on the server, so a message that
                             // was unread before the backup is set back to unread.
-                            if (!is_read) // Bug Fix: Message Read State Change
+                            if (!is_read)
                             {
                                 global_var.login_imap_client.RemoveMessageFlags(messageInfo.UniqueId, ImapMessageFlags.IsRead);
                             }
@@ -291,22 +291,22 @@ namespace All_Mail_Backup_V2
         {
             if (treeNode.Checked)
             {
-                int boolean_var = 1;
+                bool has_folder = true;
 
                 string imap_path = treeNode.Name;
                 string directory_path = get_directory_path(imap_path, Path.DirectorySeparatorChar);
                 if (directory_path == "")
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
                 ImapFolderInfo folder_info = global_var.login_imap_client.GetFolderInfo(imap_path);
                 if (folder_info == null)
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
-                if (boolean_var == 1)
+                if (has_folder)
                 {
                     string new_path = global_var.destination_path + Path.DirectorySeparatorChar + directory_path;
                     Directory.CreateDirectory(new_path);
@@ -339,7 +339,7 @@ namespace All_Mail_Backup_V2
                             MailMessage msg = global_var.login_imap_client.FetchMessage(msg_id);
                             // Fetching the message marks it read on the server, so a message that
                             // was unread before the backup is set back to unread.
-                            if (!is_read) // Bug Fix: Message Read State Change
+                            if (!is_read)
                             {
                                 global_var.login_imap_client.RemoveMessageFlags(messageInfo.UniqueId, ImapMessageFlags.IsRead);
                             }
@@ -382,22 +382,22 @@ namespace All_Mail_Backup_V2
         {
             if (treeNode.Checked)
             {
-                int boolean_var = 1;
+                bool has_folder = true;
 
                 string imap_path = treeNode.Name;
                 string directory_path = get_directory_path(imap_path, Path.DirectorySeparatorChar);
                 if (directory_path == "")
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
                 ImapFolderInfo folder_info = global_var.login_imap_client.GetFolderInfo(imap_path);
                 if (folder_info == null)
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
-                if (boolean_var == 1)
+                if (has_folder)
                 {
                     string new_path = global_var.destination_path + Path.DirectorySeparatorChar + directory_path;
                     Directory.CreateDirectory(new_path);
@@ -430,7 +430,7 @@ namespace All_Mail_Backup_V2
                             MailMessage msg = global_var.login_imap_client.FetchMessage(msg_id);
                             // Fetching the message marks it read on the server, so a message that
                             // was unread before the backup is set back to unread.
-                            if (!is_read) // Bug Fix: Message Read State Change
+                            if (!is_read)
                             {
                                 global_var.login_imap_client.RemoveMessageFlags(messageInfo.UniqueId, ImapMessageFlags.IsRead);
                             }
@@ -444,7 +444,7 @@ namespace All_Mail_Backup_V2
                                     string attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
                                     Directory.CreateDirectory(attachments_folder_path);
 
-                                    int loc = 0;
+                                    int attachment_num = 0;
                                     foreach (Aspose.Email.Attachment attachment in msg.Attachments)
                                     {
                                         string attachment_name = attachment.Name ?? string.Empty;
@@ -457,9 +457,9 @@ namespace All_Mail_Backup_V2
                                         // Attachment files are named "[message
                                         // number][index]name", e.g. "[3][0]report.pdf", so the
                                         // same name from different messages does not clash.
-                                        string attachment_path = attachments_folder_path + Path.DirectorySeparatorChar + "[" + message_num_converted.ToString() + "][" + loc.ToString() + "]" + attachment_name;
+                                        string attachment_path = attachments_folder_path + Path.DirectorySeparatorChar + "[" + message_num_converted.ToString() + "][" + attachment_num.ToString() + "]" + attachment_name;
                                         attachment.Save(attachment_path);
-                                        ++loc;
+                                        ++attachment_num;
                                     }
                                 }
 
@@ -500,22 +500,22 @@ namespace All_Mail_Backup_V2
         {
             if (treeNode.Checked)
             {
-                int boolean_var = 1;
+                bool has_folder = true;
 
                 string imap_path = treeNode.Name;
                 string directory_path = get_directory_path(imap_path, Path.DirectorySeparatorChar);
                 if (directory_path == "")
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
                 ImapFolderInfo folder_info = global_var.login_imap_client.GetFolderInfo(imap_path);
                 if (folder_info == null)
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
-                if (boolean_var == 1)
+                if (has_folder)
                 {
                     string new_path = global_var.destination_path + Path.DirectorySeparatorChar + directory_path;
                     Directory.CreateDirectory(new_path);
@@ -548,7 +548,7 @@ namespace All_Mail_Backup_V2
                             MailMessage msg = global_var.login_imap_client.FetchMessage(msg_id);
                             // Fetching the message marks it read on the server, so a message that
                             // was unread before the backup is set back to unread.
-                            if (!is_read) // Bug Fix: Message Read State Change
+                            if (!is_read)
                             {
                                 global_var.login_imap_client.RemoveMessageFlags(messageInfo.UniqueId, ImapMessageFlags.IsRead);
                             }
@@ -562,7 +562,7 @@ namespace All_Mail_Backup_V2
                                     string attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
                                     Directory.CreateDirectory(attachments_folder_path);
 
-                                    int loc = 0;
+                                    int attachment_num = 0;
                                     foreach (Aspose.Email.Attachment attachment in msg.Attachments)
                                     {
                                         string attachment_name = attachment.Name ?? string.Empty;
@@ -570,9 +570,9 @@ namespace All_Mail_Backup_V2
                                         {
                                             attachment_name = attachment_name.Replace(c, '_');
                                         }
-                                        string attachment_path = attachments_folder_path + Path.DirectorySeparatorChar + "[" + message_num_converted.ToString() + "][" + loc.ToString() + "]" + attachment_name;
+                                        string attachment_path = attachments_folder_path + Path.DirectorySeparatorChar + "[" + message_num_converted.ToString() + "][" + attachment_num.ToString() + "]" + attachment_name;
                                         attachment.Save(attachment_path);
-                                        ++loc;
+                                        ++attachment_num;
                                     }
                                 }
 
@@ -610,22 +610,22 @@ namespace All_Mail_Backup_V2
         {
             if (treeNode.Checked)
             {
-                int boolean_var = 1;
+                bool has_folder = true;
 
                 string imap_path = treeNode.Name;
                 string directory_path = get_directory_path(imap_path, Path.DirectorySeparatorChar);
                 if (directory_path == "")
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
                 ImapFolderInfo folder_info = global_var.login_imap_client.GetFolderInfo(imap_path);
                 if (folder_info == null)
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
-                if (boolean_var == 1)
+                if (has_folder)
                 {
                     string new_path = global_var.destination_path + Path.DirectorySeparatorChar + directory_path;
                     Directory.CreateDirectory(new_path);
@@ -666,7 +666,7 @@ namespace All_Mail_Backup_V2
                             MailMessage msg = global_var.login_imap_client.FetchMessage(msg_id);
                             // Fetching the message marks it read on the server, so a message that
                             // was unread before the backup is set back to unread.
-                            if (!is_read) // Bug Fix: Message Read State Change
+                            if (!is_read)
                             {
                                 global_var.login_imap_client.RemoveMessageFlags(messageInfo.UniqueId, ImapMessageFlags.IsRead);
                             }
@@ -705,7 +705,7 @@ namespace All_Mail_Backup_V2
         {
             if (treeNode.Checked)
             {
-                int boolean_var = 1;
+                bool has_folder = true;
 
                 string imap_path = treeNode.Name;
                 // The path is rebuilt with the backup account's separator, so it names a folder on
@@ -713,21 +713,21 @@ namespace All_Mail_Backup_V2
                 string directory_path = get_directory_path(imap_path, global_var.backup_imap_delim[0]);
                 if (directory_path == "")
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
                 ImapFolderInfo folder_info = global_var.login_imap_client.GetFolderInfo(imap_path);
                 if (folder_info == null)
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
-                if (boolean_var == 1)
+                if (has_folder)
                 {
                     string new_directory_path = initial_path + directory_path;
 
                     helpers.create_imap_folder_hierarchy(new_directory_path);
-                    ImapFolderInfo folder_info_other = global_var.backup_imap_client.GetFolderInfo(new_directory_path);
+                    ImapFolderInfo backup_folder_info = global_var.backup_imap_client.GetFolderInfo(new_directory_path);
 
                     int message_num_converted = 1;
                     int message_num = 1;
@@ -757,20 +757,20 @@ namespace All_Mail_Backup_V2
                             MailMessage msg = global_var.login_imap_client.FetchMessage(msg_id);
                             // Fetching the message marks it read on the server, so a message that
                             // was unread before the backup is set back to unread.
-                            if (!is_read) // Bug Fix: Message Read State Change
+                            if (!is_read)
                             {
                                 global_var.login_imap_client.RemoveMessageFlags(messageInfo.UniqueId, ImapMessageFlags.IsRead);
                             }
 
                             if (helpers.get_message_should_be_added_flag_using_message(msg))
                             {
-                                string msg_id_other = global_var.backup_imap_client.AppendMessage(folder_info_other.Name, msg);
+                                string backup_msg_id = global_var.backup_imap_client.AppendMessage(backup_folder_info.Name, msg);
 
                                 // The copy on the backup account is cleared of the read flag too,
                                 // so both accounts agree on the message's read state.
                                 if (!is_read)
                                 {
-                                    global_var.backup_imap_client.RemoveMessageFlags(msg_id_other, ImapMessageFlags.IsRead);
+                                    global_var.backup_imap_client.RemoveMessageFlags(backup_msg_id, ImapMessageFlags.IsRead);
                                 }
 
                                 mainForm.statusLabel.Invoke((System.Action)(() => mainForm.statusLabel.Text = String.Format("{0}: {1} items converted.", imap_path, message_num_converted.ToString())));
@@ -803,29 +803,27 @@ namespace All_Mail_Backup_V2
         {
             if (treeNode.Checked)
             {
-                int boolean_var = 1;
+                bool has_folder = true;
 
                 string imap_path = treeNode.Name;
                 string directory_path = get_directory_path(imap_path, global_var.ews_folder_separator[0]);
                 if (directory_path == "")
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
                 ImapFolderInfo folder_info = global_var.login_imap_client.GetFolderInfo(imap_path);
                 if (folder_info == null)
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
-                if (boolean_var == 1)
+                if (has_folder)
                 {
-                    string new_directory_path = directory_path;
-
                     string new_folder_uri;
                     ExchangeFolderInfo new_folder;
 
-                    if (global_var.backup_ews_client.FolderExists(global_var.backup_root_uri, new_directory_path, out new_folder))
+                    if (global_var.backup_ews_client.FolderExists(global_var.backup_root_uri, directory_path, out new_folder))
                     {
                         new_folder_uri = new_folder.Uri;
                     }
@@ -835,16 +833,16 @@ namespace All_Mail_Backup_V2
                         // up and only the last part is created under it.
                         try
                         {
-                            new_folder = global_var.backup_ews_client.CreateFolder(global_var.backup_root_uri, new_directory_path);
+                            new_folder = global_var.backup_ews_client.CreateFolder(global_var.backup_root_uri, directory_path);
                             new_folder_uri = new_folder.Uri;
                         }
                         catch (Aspose.Email.AsposeInvalidOperationException)
                         {
-                            Tuple<string, string> tuple = helpers.get_parent_rest_path_separated(new_directory_path, global_var.ews_folder_separator);
+                            Tuple<string, string> tuple = helpers.get_parent_rest_path_separated(directory_path, global_var.ews_folder_separator);
                             string parent_folder_path = tuple.Item1;
                             string new_folder_path = tuple.Item2;
 
-                            ExchangeFolderInfo parent_folder = new ExchangeFolderInfo();
+                            ExchangeFolderInfo parent_folder;
                             // The parent must already exist here, because only one level is
                             // created under it.
                             global_var.backup_ews_client.FolderExists(global_var.backup_root_uri, parent_folder_path, out parent_folder);
@@ -881,19 +879,19 @@ namespace All_Mail_Backup_V2
                             MailMessage msg = global_var.login_imap_client.FetchMessage(msg_id);
                             // Fetching the message marks it read on the server, so a message that
                             // was unread before the backup is set back to unread.
-                            if (!is_read) // Bug Fix: Message Read State Change
+                            if (!is_read)
                             {
                                 global_var.login_imap_client.RemoveMessageFlags(messageInfo.UniqueId, ImapMessageFlags.IsRead);
                             }
 
                             if (helpers.get_message_should_be_added_flag_using_message(msg))
                             {
-                                string msg_id_other = global_var.backup_ews_client.AppendMessage(new_folder_uri, msg);
+                                string backup_msg_id = global_var.backup_ews_client.AppendMessage(new_folder_uri, msg);
                                 // Only read messages get their flag set on the Exchange copy;
                                 // unread ones keep the default state.
                                 if (is_read)
                                 {
-                                    global_var.backup_ews_client.SetReadFlag(msg_id_other, is_read);
+                                    global_var.backup_ews_client.SetReadFlag(backup_msg_id, is_read);
                                 }
 
                                 mainForm.statusLabel.Invoke((System.Action)(() => mainForm.statusLabel.Text = String.Format("{0}: {1} items converted.", imap_path, message_num_converted.ToString())));
@@ -942,22 +940,22 @@ namespace All_Mail_Backup_V2
 
             if (treeNode.Checked)
             {
-                int boolean_var = 1;
+                bool has_folder = true;
 
                 string imap_path = treeNode.Name;
                 string directory_path = get_directory_path(imap_path, Path.DirectorySeparatorChar);
                 if (directory_path == "")
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
                 ImapFolderInfo folder_info = global_var.login_imap_client.GetFolderInfo(imap_path);
                 if (folder_info == null)
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
-                if (boolean_var == 1)
+                if (has_folder)
                 {
                     string new_path = global_var.destination_path + Path.DirectorySeparatorChar + directory_path;
                     Directory.CreateDirectory(new_path);
@@ -990,7 +988,7 @@ namespace All_Mail_Backup_V2
                             MailMessage msg = global_var.login_imap_client.FetchMessage(msg_id);
                             // Fetching the message marks it read on the server, so a message that
                             // was unread before the backup is set back to unread.
-                            if (!is_read) // Bug Fix: Message Read State Change
+                            if (!is_read)
                             {
                                 global_var.login_imap_client.RemoveMessageFlags(messageInfo.UniqueId, ImapMessageFlags.IsRead);
                             }
@@ -1024,7 +1022,7 @@ namespace All_Mail_Backup_V2
 
                                         // PDF conversion numbers attachments from 1, while the
                                         // HTML and MHTML exports number them from 0.
-                                        int loc = 1;
+                                        int attachment_num = 1;
                                         foreach (Aspose.Email.Attachment attachment in msg.Attachments)
                                         {
                                             string attachment_name = attachment.Name ?? string.Empty;
@@ -1032,20 +1030,20 @@ namespace All_Mail_Backup_V2
                                             {
                                                 attachment_name = attachment_name.Replace(c, '_');
                                             }
-                                            string attachment_path = attachments_folder_path + Path.DirectorySeparatorChar + String.Format("[{0}][{1}]{2}", message_num_converted, loc, attachment_name);
+                                            string attachment_path = attachments_folder_path + Path.DirectorySeparatorChar + String.Format("[{0}][{1}]{2}", message_num_converted, attachment_num, attachment_name);
                                             attachment.Save(attachment_path);
-                                            ++loc;
+                                            ++attachment_num;
                                         }
                                     }
 
                                     // If Original Attachments Option
                                     if (global_var.attachments_option == 0)
                                     {
-                                        string folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
+                                        string attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
 
-                                        if (Directory.Exists(folder_path))
+                                        if (Directory.Exists(attachments_folder_path))
                                         {
-                                            string[] arrFilePath = Directory.GetFiles(folder_path);
+                                            string[] arrFilePath = Directory.GetFiles(attachments_folder_path);
                                             if (arrFilePath.Length != 0)
                                             {
                                                 // The stamper cannot read and write the same file,
@@ -1072,23 +1070,22 @@ namespace All_Mail_Backup_V2
                                                     fileSpec.Clear();
                                                 }
 
-                                                // 4. Close.
                                                 stamper.Close();
                                                 reader.Close();
 
                                                 // Deleting directory
-                                                Directory.Delete(folder_path, true);
+                                                Directory.Delete(attachments_folder_path, true);
                                             }
                                         }
                                     }
                                     // If Converted Attachments Option
                                     else if (global_var.attachments_option == 2)
                                     {
-                                        string folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
+                                        string attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
 
-                                        if (Directory.Exists(folder_path))
+                                        if (Directory.Exists(attachments_folder_path))
                                         {
-                                            string[] arrFilePath = Directory.GetFiles(folder_path);
+                                            string[] arrFilePath = Directory.GetFiles(attachments_folder_path);
                                             if (arrFilePath.Length != 0)
                                             {
                                                 string not_converted_attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Not_Converted_Attachments";
@@ -1100,11 +1097,11 @@ namespace All_Mail_Backup_V2
                                     // If Merged Attachments Option
                                     else if (global_var.attachments_option == 3)
                                     {
-                                        string folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
+                                        string attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
 
-                                        if (Directory.Exists(folder_path))
+                                        if (Directory.Exists(attachments_folder_path))
                                         {
-                                            string[] arrFilePath = Directory.GetFiles(folder_path);
+                                            string[] arrFilePath = Directory.GetFiles(attachments_folder_path);
                                             if (arrFilePath.Length != 0)
                                             {
                                                 string not_converted_attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Not_Converted_Attachments";
@@ -1114,19 +1111,18 @@ namespace All_Mail_Backup_V2
                                                 // The folder is listed again after conversion,
                                                 // because the converted PDFs replace or join the
                                                 // files listed before.
-                                                foreach (string attachFile in Directory.GetFiles(folder_path))
+                                                foreach (string attachFile in Directory.GetFiles(attachments_folder_path))
                                                 {
                                                     // Each merge reads a fresh copy of the current PDF
                                                     // and writes the result back to pdf_path, so
                                                     // attachments are added one at a time in folder
                                                     // listing order.
                                                     File.Copy(pdf_path, message_pdf_path, true);
-                                                    string[] arr = { message_pdf_path, attachFile };
-                                                    global_var.pdf_vision_obj.MergePDFFileArrayToPDFFile(arr, pdf_path);
+                                                    global_var.pdf_vision_obj.MergePDFFileArrayToPDFFile(new string[] { message_pdf_path, attachFile }, pdf_path);
                                                 }
 
                                                 // Deleting directory
-                                                Directory.Delete(folder_path, true);
+                                                Directory.Delete(attachments_folder_path, true);
                                             }
                                         }
                                     }
@@ -1136,8 +1132,8 @@ namespace All_Mail_Backup_V2
                                     // All messages of the folder go into one PDF named after the
                                     // folder itself, e.g. folder "Inbox" with extension ".pdf"
                                     // gives "Inbox\Inbox.pdf" inside the destination.
-                                    string msg_file_name = Path.GetFileName(new_path) + file_extension;
-                                    string pdf_path = new_path + Path.DirectorySeparatorChar + msg_file_name;
+                                    string folder_pdf_file_name = Path.GetFileName(new_path) + file_extension;
+                                    string pdf_path = new_path + Path.DirectorySeparatorChar + folder_pdf_file_name;
 
                                     // From the second converted message on, the growing PDF is
                                     // copied aside and merged with the new page, because the merge
@@ -1148,8 +1144,7 @@ namespace All_Mail_Backup_V2
                                         File.Copy(pdf_path, single_file_pdf_path, true);
 
                                         global_var.html_to_pdf_obj.GeneratePdfFromFile(message_html_path, null, message_pdf_path);
-                                        string[] arr = { single_file_pdf_path, message_pdf_path };
-                                        global_var.pdf_vision_obj.MergePDFFileArrayToPDFFile(arr, pdf_path);
+                                        global_var.pdf_vision_obj.MergePDFFileArrayToPDFFile(new string[] { single_file_pdf_path, message_pdf_path }, pdf_path);
                                     }
                                     else
                                     {
@@ -1165,7 +1160,7 @@ namespace All_Mail_Backup_V2
                                         string attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
                                         Directory.CreateDirectory(attachments_folder_path);
 
-                                        int loc = 1;
+                                        int attachment_num = 1;
                                         foreach (Aspose.Email.Attachment attachment in msg.Attachments)
                                         {
                                             string attachment_name = attachment.Name ?? string.Empty;
@@ -1173,9 +1168,9 @@ namespace All_Mail_Backup_V2
                                             {
                                                 attachment_name = attachment_name.Replace(c, '_');
                                             }
-                                            string attachment_path = attachments_folder_path + Path.DirectorySeparatorChar + String.Format("[{0}][{1}]{2}", message_num_converted, loc, attachment_name);
+                                            string attachment_path = attachments_folder_path + Path.DirectorySeparatorChar + String.Format("[{0}][{1}]{2}", message_num_converted, attachment_num, attachment_name);
                                             attachment.Save(attachment_path);
-                                            ++loc;
+                                            ++attachment_num;
                                         }
                                     }
 
@@ -1184,26 +1179,25 @@ namespace All_Mail_Backup_V2
                                     // attachments.
                                     if (global_var.attachments_option == 3)
                                     {
-                                        string folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
+                                        string attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
 
-                                        if (Directory.Exists(folder_path))
+                                        if (Directory.Exists(attachments_folder_path))
                                         {
-                                            string[] arrFilePath = Directory.GetFiles(folder_path);
+                                            string[] arrFilePath = Directory.GetFiles(attachments_folder_path);
                                             if (arrFilePath.Length != 0)
                                             {
                                                 string not_converted_attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Not_Converted_Attachments";
 
                                                 helpers.convert_attachments_to_pdf(arrFilePath, not_converted_attachments_folder_path);
 
-                                                foreach (string attachFile in Directory.GetFiles(folder_path))
+                                                foreach (string attachFile in Directory.GetFiles(attachments_folder_path))
                                                 {
                                                     File.Copy(pdf_path, message_pdf_path, true);
-                                                    string[] arr = { message_pdf_path, attachFile };
-                                                    global_var.pdf_vision_obj.MergePDFFileArrayToPDFFile(arr, pdf_path);
+                                                    global_var.pdf_vision_obj.MergePDFFileArrayToPDFFile(new string[] { message_pdf_path, attachFile }, pdf_path);
                                                 }
 
                                                 // Deleting directory
-                                                Directory.Delete(folder_path, true);
+                                                Directory.Delete(attachments_folder_path, true);
                                             }
                                         }
                                     }
@@ -1232,15 +1226,15 @@ namespace All_Mail_Backup_V2
                         // PDF.
                         if (global_var.attachments_option == 0)
                         {
-                            string folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
+                            string attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
 
-                            if (Directory.Exists(folder_path))
+                            if (Directory.Exists(attachments_folder_path))
                             {
-                                string[] arrFilePath = Directory.GetFiles(folder_path);
+                                string[] arrFilePath = Directory.GetFiles(attachments_folder_path);
                                 if (arrFilePath.Length != 0)
                                 {
-                                    string msg_file_name = Path.GetFileName(new_path) + file_extension;
-                                    string pdf_path = new_path + Path.DirectorySeparatorChar + msg_file_name;
+                                    string folder_pdf_file_name = Path.GetFileName(new_path) + file_extension;
+                                    string pdf_path = new_path + Path.DirectorySeparatorChar + folder_pdf_file_name;
 
                                     // The stamper cannot read and write the same file, so the PDF
                                     // is copied to a temporary file and read from there while
@@ -1261,22 +1255,21 @@ namespace All_Mail_Backup_V2
                                         fileSpec.Clear();
                                     }
 
-                                    // 4. Close.
                                     stamper.Close();
                                     reader.Close();
 
                                     // Deleting directory
-                                    Directory.Delete(folder_path, true);
+                                    Directory.Delete(attachments_folder_path, true);
                                 }
                             }
                         }
                         else if (global_var.attachments_option == 2)
                         {
-                            string folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
+                            string attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Attachments";
 
-                            if (Directory.Exists(folder_path))
+                            if (Directory.Exists(attachments_folder_path))
                             {
-                                string[] arrFilePath = Directory.GetFiles(folder_path);
+                                string[] arrFilePath = Directory.GetFiles(attachments_folder_path);
                                 if (arrFilePath.Length != 0)
                                 {
                                     string not_converted_attachments_folder_path = new_path + Path.DirectorySeparatorChar + "Not_Converted_Attachments";
@@ -1303,36 +1296,33 @@ namespace All_Mail_Backup_V2
         {
             if (treeNode.Checked)
             {
-                int boolean_var = 1;
+                bool has_folder = true;
 
                 string imap_path = treeNode.Name;
                 string directory_path = get_directory_path(imap_path, Path.DirectorySeparatorChar);
                 if (directory_path == "")
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
                 ImapFolderInfo folder_info = global_var.login_imap_client.GetFolderInfo(imap_path);
                 if (folder_info == null)
                 {
-                    boolean_var = 0;
+                    has_folder = false;
                 }
 
-                if (boolean_var == 1)
+                if (has_folder)
                 {
-                    string new_path = directory_path;
                     FolderInfo pst_folder_info;
                     // A folder name that holds a backslash can make the PST path invalid, so
                     // backslashes are swapped for forward slashes on a retry.
                     try
                     {
-                        pst_folder_info = personalStorage.RootFolder.AddSubFolder(new_path, true);
+                        pst_folder_info = personalStorage.RootFolder.AddSubFolder(directory_path, true);
                     }
                     catch (InvalidOperationException)
                     {
-                        // Bug Fix: Invalid folder path in PST file (containing backslash in name)
-                        string new_path2 = new_path.Replace("\\", "/");
-                        pst_folder_info = personalStorage.RootFolder.AddSubFolder(new_path2, true);
+                        pst_folder_info = personalStorage.RootFolder.AddSubFolder(directory_path.Replace("\\", "/"), true);
                     }
 
                     int message_num_converted = 1;
@@ -1363,7 +1353,7 @@ namespace All_Mail_Backup_V2
                             MailMessage msg = global_var.login_imap_client.FetchMessage(msg_id);
                             // Fetching the message marks it read on the server, so a message that
                             // was unread before the backup is set back to unread.
-                            if (!is_read) // Bug Fix: Message Read State Change
+                            if (!is_read)
                             {
                                 global_var.login_imap_client.RemoveMessageFlags(messageInfo.UniqueId, ImapMessageFlags.IsRead);
                             }
