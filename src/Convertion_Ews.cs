@@ -26,12 +26,12 @@ namespace All_Mail_Backup_V2
             // Exchange folder names are capped at 249 characters here, so a longer combined path
             // is cut to its first 249 characters before the lookup. Two long names that share
             // those characters end up in the same folder.
-            if (folder_name.Length > 249)
+            if (folder_name.Length > global_var.ews_folder_length)
             {
-                folder_name = folder_name.Substring(0, 249);
+                folder_name = folder_name.Substring(0, global_var.ews_folder_length);
             }
 
-            Aspose.Email.Clients.Exchange.ExchangeFolderInfo exchange_folder_obj = new Aspose.Email.Clients.Exchange.ExchangeFolderInfo();
+            ExchangeFolderInfo exchange_folder_obj;
 
             // FolderExists fills exchange_folder_obj when it finds the folder. The create branches
             // below replace it, so the Uri returned comes from whichever step set it.
@@ -171,7 +171,7 @@ namespace All_Mail_Backup_V2
                 {
                     // Mail and other non-typed folders are placed by their full path under
                     // backup_root_uri, not under a default folder.
-                    Aspose.Email.Clients.Exchange.ExchangeFolderInfo exchange_folder_obj;
+                    ExchangeFolderInfo exchange_folder_obj;
                     if (global_var.backup_ews_client.FolderExists(global_var.backup_root_uri, folder_path, out exchange_folder_obj))
                     {
                         target_folder_uri = exchange_folder_obj.Uri;
@@ -183,13 +183,13 @@ namespace All_Mail_Backup_V2
                             exchange_folder_obj = global_var.backup_ews_client.CreateFolder(global_var.backup_root_uri, folder_path);
                             target_folder_uri = exchange_folder_obj.Uri;
                         }
-                        catch (Aspose.Email.AsposeInvalidOperationException)
+                        catch (AsposeInvalidOperationException)
                         {
                             var paths = helpers.get_parent_rest_path_separated(folder_path, global_var.ews_folder_separator);
                             var parent_folder = paths.Item1;
                             var rest_folders = paths.Item2;
 
-                            Aspose.Email.Clients.Exchange.ExchangeFolderInfo exchange_parent_folder_obj = new Aspose.Email.Clients.Exchange.ExchangeFolderInfo();
+                            ExchangeFolderInfo exchange_parent_folder_obj;
                             // The return value of FolderExists is not checked here, so the next
                             // line depends on exchange_parent_folder_obj having been filled for
                             // the parent part.
@@ -320,7 +320,6 @@ namespace All_Mail_Backup_V2
                         string message_uri = message_info.UniqueUri;
                         if (message_info.MessageInfoType == MessageInfoType.Message)
                         {
-                            bool message_read_flag = message_info.IsRead;
                             MailMessage message = global_var.login_ews_client.FetchMessage(message_uri);
                             if (helpers.get_message_should_be_added_flag_using_message(message))
                             {
@@ -377,7 +376,6 @@ namespace All_Mail_Backup_V2
                         string message_uri = message_info.UniqueUri;
                         if (message_info.MessageInfoType == MessageInfoType.Message)
                         {
-                            bool message_read_flag = message_info.IsRead;
                             MailMessage message = global_var.login_ews_client.FetchMessage(message_uri);
                             if (helpers.get_message_should_be_added_flag_using_message(message))
                             {
@@ -433,7 +431,6 @@ namespace All_Mail_Backup_V2
                         string message_uri = message_info.UniqueUri;
                         if (message_info.MessageInfoType == MessageInfoType.Message)
                         {
-                            bool message_read_flag = message_info.IsRead;
                             MailMessage message = global_var.login_ews_client.FetchMessage(message_uri);
                             if (helpers.get_message_should_be_added_flag_using_message(message))
                             {
@@ -490,7 +487,6 @@ namespace All_Mail_Backup_V2
                         string message_uri = message_info.UniqueUri;
                         if (message_info.MessageInfoType == MessageInfoType.Message)
                         {
-                            bool message_read_flag = message_info.IsRead;
                             MailMessage message = global_var.login_ews_client.FetchMessage(message_uri);
                             if (helpers.get_message_should_be_added_flag_using_message(message))
                             {
@@ -573,7 +569,6 @@ namespace All_Mail_Backup_V2
                         string message_uri = message_info.UniqueUri;
                         if (message_info.MessageInfoType == MessageInfoType.Message)
                         {
-                            bool message_read_flag = message_info.IsRead;
                             MailMessage message = global_var.login_ews_client.FetchMessage(message_uri);
                             if (helpers.get_message_should_be_added_flag_using_message(message))
                             {
@@ -650,7 +645,6 @@ namespace All_Mail_Backup_V2
                             string message_uri = message_info.UniqueUri;
                             if (message_info.MessageInfoType == MessageInfoType.Message)
                             {
-                                bool message_read_flag = message_info.IsRead;
                                 MailMessage message = global_var.login_ews_client.FetchMessage(message_uri);
                                 if (helpers.get_message_should_be_added_flag_using_message(message))
                                 {
@@ -778,7 +772,6 @@ namespace All_Mail_Backup_V2
                         string message_uri = message_info.UniqueUri;
                         if (message_info.MessageInfoType == MessageInfoType.Message)
                         {
-                            bool message_read_flag = message_info.IsRead;
                             MailMessage message = global_var.login_ews_client.FetchMessage(message_uri);
                             if (helpers.get_message_should_be_added_flag_using_message(message))
                             {
@@ -840,7 +833,7 @@ namespace All_Mail_Backup_V2
                                                 foreach (string attachment_path in attachments)
                                                 {
                                                     // embed file
-                                                    string attachment_name = (attachment_path.Split('\\')).Last();
+                                                    string attachment_name = attachment_path.Split('\\').Last();
                                                     var spec = PdfFileSpecification.FileEmbedded(stamper.Writer, attachment_path, attachment_name, null);      
                                                     stamper.AddFileAttachment("Attachment", spec);
                                                     spec.Clear();
@@ -900,8 +893,8 @@ namespace All_Mail_Backup_V2
                                     // The per-folder PDF is named after the folder's last path
                                     // segment plus the extension. For folder "...\\Inbox" and
                                     // ".pdf", that gives "Inbox\\Inbox.pdf".
-                                    string message_pdf_directory = Path.GetFileName(folder_path) + file_extension;
-                                    string conversion_pdf_directory = folder_path + "\\" + message_pdf_directory;
+                                    string folder_pdf_file_name = Path.GetFileName(folder_path) + file_extension;
+                                    string folder_pdf_file_path = folder_path + "\\" + folder_pdf_file_name;
 
                                     // From the second counted message on, the folder PDF is copied
                                     // aside, the new message is rendered separately, and both are
@@ -909,13 +902,13 @@ namespace All_Mail_Backup_V2
                                     // the file directly.
                                     if (message_num > 1)
                                     {
-                                        System.IO.File.Copy(conversion_pdf_directory, conversion_pdf_path, true);
+                                        System.IO.File.Copy(folder_pdf_file_path, conversion_pdf_path, true);
                                         global_var.html_to_pdf_obj.GeneratePdfFromFile(message_html_path, null, message_pdf_path);
-                                        global_var.pdf_vision_obj.MergePDFFileArrayToPDFFile(new string[] { conversion_pdf_path, message_pdf_path }, conversion_pdf_directory);
+                                        global_var.pdf_vision_obj.MergePDFFileArrayToPDFFile(new string[] { conversion_pdf_path, message_pdf_path }, folder_pdf_file_path);
                                     }
                                     else
                                     {
-                                        global_var.html_to_pdf_obj.GeneratePdfFromFile(message_html_path, null, conversion_pdf_directory);
+                                        global_var.html_to_pdf_obj.GeneratePdfFromFile(message_html_path, null, folder_pdf_file_path);
                                     }
 
                                     if (message.Attachments != null && message.Attachments.Count > 0)
@@ -957,8 +950,8 @@ namespace All_Mail_Backup_V2
                                                     // Each merge copies the current folder PDF to the
                                                     // temporary file first, because the merge overwrites
                                                     // the folder PDF.
-                                                    System.IO.File.Copy(conversion_pdf_directory, message_pdf_path, true);
-                                                    global_var.pdf_vision_obj.MergePDFFileArrayToPDFFile(new string[] { message_pdf_path, attachment_path }, conversion_pdf_directory);
+                                                    System.IO.File.Copy(folder_pdf_file_path, message_pdf_path, true);
+                                                    global_var.pdf_vision_obj.MergePDFFileArrayToPDFFile(new string[] { message_pdf_path, attachment_path }, folder_pdf_file_path);
                                                 }
                                                 Directory.Delete(message_attachments, true);
                                             }
@@ -1001,7 +994,7 @@ namespace All_Mail_Backup_V2
                                 foreach (string attachment_path in attachments)
                                 {
                                     // embed file
-                                    string attachment_name = (attachment_path.Split('\\')).Last();
+                                    string attachment_name = attachment_path.Split('\\').Last();
                                     var spec = PdfFileSpecification.FileEmbedded(stamper.Writer, attachment_path, attachment_name, null);                                    
                                     stamper.AddFileAttachment("Attachment", spec);
                                     spec.Clear();
@@ -1040,7 +1033,7 @@ namespace All_Mail_Backup_V2
         /// Adds the checked folders to the given PST, keeping the hierarchy and giving contact,
         /// calendar and task folders their matching container class.
         /// </summary>
-        public static void convert_to_pst(TreeNode treeNode, string directory_path, Aspose.Email.Storage.Pst.PersonalStorage personalStorage, frmMain mainForm)
+        public static void convert_to_pst(TreeNode treeNode, string directory_path, PersonalStorage personalStorage, frmMain mainForm)
         {
             string folder_uri = treeNode.Name;
             ExchangeFolderInfo login_folder_info = global_var.login_ews_client.GetFolderInfo(folder_uri);
@@ -1048,7 +1041,7 @@ namespace All_Mail_Backup_V2
 
             if (treeNode.Checked)
             {
-                FolderInfo pst_destination_folder_info = new FolderInfo();
+                FolderInfo pst_destination_folder_info;
 
                 if (login_folder_info.FolderType == ExchangeFolderType.Contact)
                 {
